@@ -1,0 +1,15 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class NonDrawingGraphic : Graphic
+{
+    public override void SetMaterialDirty()
+    {
+        return;
+    }
+
+    public override void SetVerticesDirty()
+    {
+        return;
+    }
+}

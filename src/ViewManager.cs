@@ -1,0 +1,6 @@
+/// <summary>
+/// Declares no fields or methods, so it holds no state.
+/// </summary>
+public class ViewManager {
+    
+}
