@@ -1,8 +1,8 @@
 using UnityEngine;
 using System.Linq;
 
-public class StringUtils {
-    public static string FirstCharToUpper(string input) {
+public static class StringUtils {
+    public static string FirstCharToUpper(this string input) {
         var result = input;
         if(!string.IsNullOrEmpty(input)) {
             var letter = input.First();
@@ -12,7 +12,7 @@ public class StringUtils {
         return result;
     }
 
-    public static string EscapeString(string @in) {
+    public static string EscapeString(this string @in) {
         // EscapeURL turns spaces into '+', so "a b" becomes "a%20b".
         return WWW.EscapeURL(@in).Replace("+", "%20");
     }

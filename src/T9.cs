@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Xml;
 using System.Collections.Generic;
-using Props;
 using System;
 
 public class DummyT9 : IT9 {

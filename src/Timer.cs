@@ -1,4 +1,3 @@
-using Racing;
 using UnityEngine;
 
 /// <summary>

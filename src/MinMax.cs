@@ -1,0 +1,5 @@
+public enum MinMax
+{
+    Min,
+    Max
+}

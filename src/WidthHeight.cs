@@ -1,0 +1,5 @@
+public enum WidthHeight
+{
+    Width,
+    Height
+}
