@@ -43,9 +43,9 @@ public class FullWidth : MonoBehaviour
             } else
             {
                 // Height mode compares and stores the unrounded value.
-                if (le.preferredWidth != ratio * height)
+                if (le.preferredWidth != height / ratio)
                 {
-                    le.preferredWidth = ratio * height;
+                    le.preferredWidth = height / ratio;
                     TimesTheSame = 0;
                     Sprite = sprite;
                 }

@@ -371,7 +371,12 @@ public class PanelDialogue : MonoBehaviour {
 
     private void OnDestroy()
     {
-        SaveGameState();
+        // A closed dialogue has already saved its run or wrapped it up; wrapping up again would
+        // count the ending twice.
+        if (gameObject.activeSelf)
+        {
+            SaveGameState();
+        }
     }
     void OnApplicationPause(bool paused) {
         Debug.Log("on application pause. " + paused.ToString());
