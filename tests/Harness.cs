@@ -102,7 +102,12 @@ public class Harness
 
     public static void Set(object target, string field, object value)
     {
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+        var type = target.GetType();
+        while (type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public) == null)
+        {
+            type = type.BaseType;
+        }
+        type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
     }
 
     /// <summary>
