@@ -316,7 +316,13 @@ public class GameTests
         game.Clicks("OK", "Play short adventure.", "Continue", "Continue", "Enter the forest.", "Go left.", "OK", "OK", "Swim across.", "OK");
         game.Clicks("Play short adventure.", "Continue", "Continue", "Enter the forest.", "Go left.", "OK", "OK", "Swim across.", "OK");
         game = game.Restart();
-        Assert.Contains("The Dark Forest\nInside: a forest, a river and three endings.\nEndings found: 2 of 3\nThe most popular adventure!\nDifficulty: easy", game.Screen);
+        var row = "The Dark Forest\nInside: a forest, a river and three endings.\nEndings found: 2 of 3\nThe most popular adventure!\nDifficulty: easy";
+        // The statistics come on another thread, as the database's answers do.
+        for (int i = 0; i < 100 && !game.Screen.Contains(row); i++)
+        {
+            game.Scene.Settle();
+        }
+        Assert.Contains(row, game.Screen);
     }
 
     [Fact]

@@ -35,7 +35,6 @@ namespace UnityEngine
     public static class Input
     {
         public static readonly HashSet<KeyCode> KeysDown = new HashSet<KeyCode>();
-        public static readonly HashSet<KeyCode> KeysHeld = new HashSet<KeyCode>();
         public static readonly HashSet<int> MouseButtonsDown = new HashSet<int>();
         public static readonly HashSet<int> MouseButtonsUp = new HashSet<int>();
         public static readonly Dictionary<string, float> Axes = new Dictionary<string, float>();
@@ -45,11 +44,6 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key)
         {
             return KeysDown.Contains(key);
-        }
-
-        public static bool GetKey(KeyCode key)
-        {
-            return KeysHeld.Contains(key) || KeysDown.Contains(key);
         }
 
         public static float GetAxis(string axisName)
