@@ -304,7 +304,7 @@ namespace Player
             }
             else if (command == "quit")
             {
-                Application.quitRequested = true;
+                Application.Quit();
                 return;
             }
             Settle();
@@ -358,7 +358,7 @@ namespace Player
 
         private static GameObject ButtonWithLabel(GameObject parent, string name)
         {
-            var button = parent == null || name == null ? parent : Child(parent, name);
+            var button = name == null ? parent : Child(parent, name);
             button.AddComponent<Button>();
             Child(button, "Text").AddComponent<Text>();
             return button;
