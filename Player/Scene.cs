@@ -16,16 +16,14 @@ namespace Player
     /// </summary>
     public class Scene
     {
-        private GameObject canvas;
-
         public void Start()
         {
             Application.quitRequested = false;
-            canvas = Inactive("Canvas");
+            var canvas = Inactive("Canvas");
             var behindBackPanel = Child(canvas, "BehindBackPanel");
             behindBackPanel.AddComponent<Image>().color = new Color(0.9f, 0.85f, 0.7f);
             var backPanel = Child(canvas, "BackPanel");
-            var popup = BuildPopupPrefab();
+            var popup = BuildPopupPrefab(canvas);
 
             var panelSelectModule = Child(canvas, "PanelSelectModule").AddComponent<PanelSelectModule>();
             var panelStartScreen = Child(canvas, "PanelStartScreen").AddComponent<PanelStartScreen>();
@@ -65,7 +63,7 @@ namespace Player
             Settle();
         }
 
-        private static Popup BuildPopupPrefab()
+        private static Popup BuildPopupPrefab(GameObject canvas)
         {
             var popup = Inactive("Popup").AddComponent<Popup>();
             var animator = popup.gameObject.AddComponent<Animator>();
@@ -90,7 +88,7 @@ namespace Player
                 new Popup._Prefab { Type = Popup.PrefabType.Image, Prefab = image },
             };
             // The popup's background covers the panels below it.
-            popup.gameObject.AddComponent<Covers>().Target = Engine.Scene.First(t => t.name == "Canvas");
+            popup.gameObject.AddComponent<Covers>().Target = canvas;
             Engine.MakeAsset(popup.gameObject);
             popup.gameObject.SetActive(true);
             return popup;
