@@ -271,9 +271,10 @@ namespace Player
                 { "swipe up", new Vector3(0, 400, 0) }, { "swipe down", new Vector3(0, -400, 0) },
                 { "swipe left", new Vector3(-400, 0, 0) }, { "swipe right", new Vector3(400, 0, 0) },
             };
-            if (int.TryParse(command, out var number) && number >= 1 && number <= Buttons().Count)
+            var buttons = Buttons();
+            if (int.TryParse(command, out var number) && number >= 1 && number <= buttons.Count)
             {
-                var button = Buttons()[number - 1];
+                var button = buttons[number - 1];
                 try
                 {
                     button.onClick.Invoke();

@@ -233,7 +233,7 @@ namespace UnityEngine
                 return null;
             }
             Object asset;
-            var bytes = File.ReadAllBytes(file);
+            var bytes = type == typeof(TextAsset) ? null : File.ReadAllBytes(file);
             if (type == typeof(TextAsset))
             {
                 asset = new TextAsset(File.ReadAllText(file));
