@@ -244,9 +244,16 @@ namespace Player
             {
                 screen.AppendLine(Plain(text.text));
             }
+            var start = screen.Length;
             foreach (Transform child in gameObject.transform)
             {
                 Print(child.gameObject, buttons, screen);
+            }
+            // A popup item's selection wrapper shows its highlight image when the item is selected.
+            var highlight = gameObject.GetComponent<Image>();
+            if (gameObject.name == "Selection" && highlight != null && highlight.enabled && screen.Length > start)
+            {
+                screen.Insert(start, "> ");
             }
         }
 
@@ -317,7 +324,7 @@ namespace Player
             Engine.Shutdown();
         }
 
-        private static IEnumerable<GameObject> Descendants(GameObject gameObject)
+        public static IEnumerable<GameObject> Descendants(GameObject gameObject)
         {
             return new[] { gameObject }.Concat(gameObject.transform.Cast<Transform>().SelectMany(t => Descendants(t.gameObject)));
         }

@@ -45,9 +45,7 @@ public abstract class Element
         {
             _IsSelected = value;
             if (Selection != null) {
-                // The highlight image is switched off whatever the value is, so selection is never
-                // shown visually.
-                Selection.GetComponent<UnityEngine.UI.Image>().enabled = false;
+                Selection.GetComponent<UnityEngine.UI.Image>().enabled = value;
             }
         }
     }
@@ -172,6 +170,7 @@ public abstract class Element
 
         protected override void OnClick(Popup pi)
         {
+            pi.Close(false);
             _OnClick(pi);
         }
 

@@ -37,13 +37,11 @@ public class PanelAnswer : MonoBehaviour {
 
         if (applicable) {
             GetComponent<Button>().onClick.AddListener(() => Clicked());
-            // WasSeen is set before the color is chosen below, so an applicable answer always gets
-            // the Seen color.
-            answer.WasSeen = true;
             // No point in showing requirements, because it is known that they are
             // applicable when the panel exists
             Text.text += ra.GetText(true);
             var answerColor = answer.WasSeen ? Config.Colors.Seen : Config.Colors.Normal;
+            answer.WasSeen = true;
             // Next colors won't be persisted
             Text.text += answer.GetText(StoryProgress, usedThisAnswer).SetColor(answerColor);
         } else if(!applicable) {

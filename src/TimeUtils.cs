@@ -11,7 +11,7 @@ public class TimeUtils {
             time = "time." + (fin == 1 ? "year" : "years");
         } else if (span.Days > 30) {
             fin = (span.Days / 30);
-            time = "time.months";
+            time = "time." + (fin == 1 ? "month" : "months");
         } else if (span.Days > 1) {
             fin = (span.Days);
             time = "time.days";

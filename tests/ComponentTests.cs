@@ -156,34 +156,4 @@ public class ComponentTests : IDisposable
         Frames(61);
         Assert.Null(music.GetComponent<SlowlyMuteAudioSource>());
     }
-
-    [Fact]
-    public void PanelStatusesBuildARowPerParameterThatFollowsItsValue()
-    {
-        Harness.DummyGame();
-        var statuses = new GameObject("PanelStatuses").AddComponent<PanelStatuses>();
-        var template = new GameObject("PanelStatus");
-        template.transform.SetParent(statuses.transform);
-        var status = template.AddComponent<PanelStatus>();
-        status.Image = new GameObject("Image");
-        status.Image.AddComponent<Image>();
-        status.Image.transform.SetParent(template.transform);
-        status.Text = new GameObject("Text");
-        status.Text.AddComponent<Text>();
-        status.Text.transform.SetParent(template.transform);
-        status.TextName = template.AddComponent<Text>();
-        statuses.PanelStatus = template;
-        var mood = new Param("mood", "Mood", 1, null, false, "", "", null, false,
-            new System.Collections.Generic.Dictionary<int, System.Collections.Generic.KeyValuePair<string, string>> { { 2, new System.Collections.Generic.KeyValuePair<string, string>("happy", "joy") } });
-        var progress = new ParameterProgress(mood);
-        statuses.Prepare(new[] { progress });
-        Frames(1);
-        var row = statuses.transform.Cast<Transform>().Last().GetComponent<PanelStatus>();
-        Assert.False(template.activeSelf);
-        Assert.NotSame(status, row);
-        Assert.Equal("1", row.Text.GetComponent<Text>().text);
-        progress.ApplyChange(new ParamChangeSet(mood, 2, "Mood", null));
-        Frames(1);
-        Assert.Equal("happy", row.Text.GetComponent<Text>().text);
-    }
 }

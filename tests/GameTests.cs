@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
@@ -122,9 +123,12 @@ public class GameTests
         Assert.Contains("Mood, you have calm. How you feel.", game.Screen);
         game.Click("Continue");
         Assert.Contains("You stand at the edge of a dark forest.\nBirds are singing.", game.Screen);
+        Assert.Contains("<color=" + Config.Colors.Normal + ">Look around.", Harness.RichText("Look around."));
         game.Clicks("Look around.");
         Assert.Contains("Mood => happy\nThe sunlight cheers you up.", game.Screen);
-        game.Clicks("OK", "Enter the forest.");
+        game.Clicks("OK");
+        Assert.Contains("<color=" + Config.Colors.Seen + ">Enter the forest.", Harness.RichText("Enter the forest."));
+        game.Clicks("Enter the forest.");
         Assert.Contains("Having looked around, you notice footprints going left.", game.Screen);
         Assert.Contains("[Mood = happy]: Sing a happy song.", game.Screen);
         game.Clicks("Go left.", "OK");
@@ -254,16 +258,21 @@ public class GameTests
         game.Click("Settings");
         game.Scene.Command("swipe down");
         game.Scene.Command("swipe down");
+        Assert.Single(Regex.Matches(game.Screen, "^> ", RegexOptions.Multiline));
         game.Scene.Command("swipe up");
         game.Scene.Command("swipe down");
         game.Scene.Command("swipe right");
         Assert.Contains("Music off", game.Screen);
-        game.Click("OK");
+        game.Scene.Command("swipe left");
+        Assert.DoesNotContain("Music off", game.Screen);
         game.StartForest();
         game.Click("Enter the forest.");
         game.Click("Go left.");
         game.Scene.Command("swipe left");
         Assert.Contains("The icy spray chills you.", game.Screen);
+        game.Scene.Command("swipe left");
+        Assert.Contains("At least you came here unharmed.", game.Screen);
+        Assert.DoesNotContain("OK", game.Screen);
     }
 
     [Fact]
@@ -384,27 +393,17 @@ public class GameTests
 /// <summary>
 /// The premiere lock against the time service replacement.
 /// </summary>
-public class PremiereTests : IDisposable
+public class PremiereTests
 {
-    private readonly IWebProxy proxy = HttpClient.DefaultProxy;
-
-    public void Dispose()
-    {
-        HttpClient.DefaultProxy = proxy;
-    }
-
     private static string LockText(DateTime? serverTime)
     {
+        var web = Harness.Offline;
         if (serverTime.HasValue)
         {
             var server = TimeServer.Program.Start(0, () => serverTime.Value);
-            HttpClient.DefaultProxy = new WebProxy("http://" + server.LocalEndpoint);
+            web = new WebProxy("http://" + server.LocalEndpoint);
         }
-        else
-        {
-            HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:9");
-        }
-        var game = new Harness();
+        var game = new Harness(web: web);
         return game.Screen;
     }
 

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -19,15 +21,23 @@ public class Harness
     public static readonly string Folder = Path.Combine(Path.GetTempPath(), "rpg-module-tests-" + Environment.ProcessId);
     public readonly Player.Scene Scene = new Player.Scene();
     public readonly StringWriter Log = new StringWriter();
+    /// <summary>
+    /// A closed port on this machine: the game's web requests get no answer.
+    /// </summary>
+    public static readonly IWebProxy Offline = new WebProxy("http://127.0.0.1:9");
 
     static Harness()
     {
         Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", Path.Combine(Folder, "prefs.json"));
     }
 
-    public Harness(bool newDevice = true, bool closeInformations = true)
+    /// <summary>
+    /// The game's web requests go through the web proxy; by default they get no answer.
+    /// </summary>
+    public Harness(bool newDevice = true, bool closeInformations = true, IWebProxy web = null)
     {
         Engine.Shutdown();
+        HttpClient.DefaultProxy = web ?? Offline;
         if (newDevice)
         {
             PlayerPrefs.DeleteAll();
@@ -48,6 +58,15 @@ public class Harness
 
     public string Screen { get { return Scene.Screen(); } }
 
+    /// <summary>
+    /// The text of the shown Text component that contains the label, with its colour tags.
+    /// </summary>
+    public static string RichText(string label)
+    {
+        return Engine.Scene.SelectMany(Player.Scene.Descendants).Where(g => g.activeInHierarchy)
+            .Select(g => g.GetComponent<UnityEngine.UI.Text>()).First(t => t != null && t.text.Contains(label)).text;
+    }
+
     public static Dictionary<string, object> Database
     {
         get { return (Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(Path.Combine(Folder, "database.json"))); }
@@ -64,7 +83,7 @@ public class Harness
     /// </summary>
     public void Click(string label, int nth = 0)
     {
-        var numbers = Regex.Matches(Screen, @"^\[(\d+)\] (.*)$", RegexOptions.Multiline)
+        var numbers = Regex.Matches(Screen, @"^(?:> )?\[(\d+)\] (.*)$", RegexOptions.Multiline)
             .Where(m => m.Groups[2].Value.Contains(label)).Select(m => m.Groups[1].Value).ToList();
         Assert.True(numbers.Count > nth, "No button '" + label + "' on the screen:\n" + Screen);
         Scene.Command(numbers[nth]);

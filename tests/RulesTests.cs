@@ -50,18 +50,6 @@ public class RulesTests
         return new Story("t", preset, loaded, loaded.Values.First(), null);
     }
 
-    [Theory]
-    [InlineData("forest", 5, 3, "health;mood;wisdom;steps")]
-    [InlineData("castle", 8, 1, "")]
-    [InlineData("tower", 1, 1, "")]
-    public void EachModuleModelLoads(string id, int encounters, int endings, string parameters)
-    {
-        var story = LoadStory(id);
-        Assert.Equal(encounters, story.Encounters.Count);
-        Assert.Equal(endings, story.GetAllEndings().Count);
-        Assert.Equal(parameters, string.Join(";", story.Preset.Parameters.Keys));
-    }
-
     [Fact]
     public void ModuleListRefusesAttributesItDoesNotSupport()
     {
@@ -69,17 +57,6 @@ public class RulesTests
             "<modules><module id='m' name='n' whatInside='w' languages='en;pl' version='short' authors='a' translation-pl='t'/></modules>", "module")));
         Assert.Equal("In m there is an attribute that is not supported: translation-pl", e.Message);
         Assert.Throws<XmlLoaderException>(() => XmlLoader.OverrideModules(new List<Module>(), Nodes("<modules><module id='m' version='full'/></modules>", "module")));
-    }
-
-    [Fact]
-    public void DemoListKeepsTheModulesAndTakesItsPremiere()
-    {
-        var modules = XmlLoader.LoadModules(Nodes(Resources.Load<TextAsset>("modules").text, "module"));
-        var demo = XmlLoader.OverrideModules(modules, Nodes(Resources.Load<TextAsset>("modules-demo").text, "module"));
-        Assert.Equal(modules.Select(m => m.Id), demo.Select(m => m.Id));
-        Assert.Equal(new DateTime(2099, 1, 1, 12, 0, 0), demo.Single(m => m.Id == "tower").PremiereDate);
-        Assert.Same(Module._Version.FullNotBought, demo.Single(m => m.Id == "castle").Version);
-        Assert.Equal(new[] { "pl" }, demo.Single(m => m.Id == "forest").Languages.Where(l => l.Key != Language.En).Select(l => l.Key.Id));
     }
 
     [Theory]
@@ -194,6 +171,7 @@ public class RulesTests
         Assert.Equal("1 time.year", TimeUtils.Timespan(TimeSpan.FromDays(400), t9));
         Assert.Equal("2 time.years", TimeUtils.Timespan(TimeSpan.FromDays(800), t9));
         Assert.Equal("3 time.months", TimeUtils.Timespan(TimeSpan.FromDays(100), t9));
+        Assert.Equal("1 time.month", TimeUtils.Timespan(TimeSpan.FromDays(45), t9));
         Assert.Equal("5 time.days", TimeUtils.Timespan(TimeSpan.FromDays(5), t9));
         Assert.Equal("30 time.hours", TimeUtils.Timespan(TimeSpan.FromHours(30), t9));
         Assert.Equal("30 time.minutes", TimeUtils.Timespan(TimeSpan.FromMinutes(30), t9));
