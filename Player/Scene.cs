@@ -250,8 +250,7 @@ namespace Player
                 Print(child.gameObject, buttons, screen);
             }
             // A popup item's selection wrapper shows its highlight image when the item is selected.
-            var highlight = gameObject.GetComponent<Image>();
-            if (gameObject.name == "Selection" && highlight != null && highlight.enabled && screen.Length > start)
+            if (gameObject.name == "Selection" && screen.Length > start && gameObject.GetComponent<Image>().enabled)
             {
                 screen.Insert(start, "> ");
             }
