@@ -158,7 +158,7 @@ public class ParamChangeChange : ParamChange
 
     internal override string GetTextWithValue(bool colorize = false)
     {
-        var textToRet = Text + " " + (Value > 0 ? "+" : "") + TextValue();
+        var textToRet = Text + " " + (IsNumericAndPositive() ? "+" : "") + TextValue();
         if (colorize)
         {
             textToRet = textToRet.SetColor(Value > 0 ? Config.Colors.PositiveEffect : Config.Colors.NegativeEffect);

@@ -26,7 +26,7 @@ public class FirebaseRPGModule : MonoBehaviour
             if (dependencyStatus == Firebase.DependencyStatus.Available)
             {
                 // root stays null until dependencies resolve, so AdventureStarted and
-                // AdventureFinished need this step to have finished first.
+                // AdventureFinished count nothing before this step has finished.
                 root = FirebaseDatabase.DefaultInstance.RootReference;
 
                 FirebaseAuth.DefaultInstance.SignInAnonymouslyAsync().ContinueWith(task2 =>
@@ -102,11 +102,19 @@ public class FirebaseRPGModule : MonoBehaviour
     }
     internal void AdventureStarted(Module module)
     {
+        if (root == null)
+        {
+            return;
+        }
         IncrementInt(root.Child("adventures").Child(module.Id).Child("started"));
     }
 
     internal void AdventureFinished(Module module, StoryProgress.Ending e, string endGameChangeId)
     {
+        if (root == null)
+        {
+            return;
+        }
 
         string moduleId = module.Id;
         IncrementInt(root.Child("adventures").Child(moduleId).Child("finished"));

@@ -206,7 +206,7 @@ public class InitPopup
             InitSettings();
         }));
 
-        elements.Add(new Element.Text(Game.Me.T9Gui.T("hints").FirstToUpper() + " " + Game.Me.T9Gui.T(areHintsEnabled ?  "enabled.girls" : "diabled.girls")));
+        elements.Add(new Element.Text(Game.Me.T9Gui.T("hints").FirstToUpper() + " " + Game.Me.T9Gui.T(areHintsEnabled ?  "enabled.girls" : "disabled.girls")));
         elements.Add(new Element.Button(Game.Me.T9Gui.T(areHintsEnabled ? "turn.off" : "turn.on").FirstCharToUpper(), (pi) =>
         {
             Saver.SaveHintsEnabled(!areHintsEnabled);

@@ -36,9 +36,8 @@ public class ModuleStatistics {
             }
             sum += eid.Value;
         }
-        // With no endings this is 0/0, which gives NaN, not 0, so the zero check in Difficulty
-        // does not catch it.
-        averageEndings = sum / (float)endings.Count;
+        // With no endings the average stays 0, which the zero check in Difficulty catches.
+        averageEndings = endings.Count == 0 ? 0 : sum / (float)endings.Count;
     }
 
     public bool IsMostPopular { get; set; }

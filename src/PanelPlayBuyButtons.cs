@@ -86,6 +86,7 @@ public class PanelPlayBuyButtons : WindowElement
             // starts instead.
             if (loaded.GetEndGameChange() != null) {
                 var sp = new StoryProgress(story);
+                Saver.StorySavedAttributes.OverrideParametersIfSaved(sp);
                 LoadStory(sp, true);
             } else {
                 InitPopup.InitLoadStoryProgress(loaded, pi => {

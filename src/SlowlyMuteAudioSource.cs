@@ -13,7 +13,7 @@ public class SlowlyMuteAudioSource : MonoBehaviour {
         if (Time.time > StartTime + DeltaTime) {
             Destroy(this);
         }
-        float volume = (Time.time - StartTime) / DeltaTime;
+        float volume = Mathf.Clamp01((Time.time - StartTime) / DeltaTime);
         if (!Enable) {
             volume = 1 - volume;
         }

@@ -23,7 +23,7 @@ public class TimeUtils {
             time = "time.minutes";
         } else if ((int)span.TotalSeconds >= 0) {
             fin = ((int)span.TotalSeconds);
-            time = span.TotalSeconds == 1 ? "time.second" : "time.seconds";
+            time = fin == 1 ? "time.second" : "time.seconds";
         }
         return fin + " " + t9.T(time);
     }

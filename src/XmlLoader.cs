@@ -346,10 +346,10 @@ public class XmlLoader
                         }
                         requirements.Add(childRWEl);
 
-                        // Only explicitly named answers that sit behind an answer requirement are
-                        // recorded. The loop at the end expects each of them to be referred to by
-                        // some requirement, and reports any that is not as unused.
-                        if (answer.IdExplicitlyDefined && childRWEl is AnswerRequirement)
+                        // Every explicitly named answer is recorded. The loop at the end expects
+                        // each of them to be referred to by some requirement, and reports any that
+                        // is not as unused.
+                        if (answer.IdExplicitlyDefined)
                         {
                             allDefinedAnswersIds.Add(answer.Id);
                         }

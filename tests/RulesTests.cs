@@ -160,8 +160,8 @@ public class RulesTests
         Assert.Equal("menu.difficulty.moderate", new ModuleStatistics("m", 9, 9, new Dictionary<string, int> { { "a", 200 }, { "b", 2000 } }).DifficultyToWord());
         Assert.Equal("menu.difficulty.hard", new ModuleStatistics("m", 9, 9, new Dictionary<string, int> { { "a", 10 }, { "b", 190 } }).DifficultyToWord());
         Assert.Equal("menu.difficulty.super-hard", new ModuleStatistics("m", 9, 9, new Dictionary<string, int> { { "a", 1 }, { "b", 999 } }).DifficultyToWord());
-        // With no endings the difficulty is not a number, so the row leaves it out.
-        Assert.False(new ModuleStatistics("m", 1, 0, new Dictionary<string, int>()).Difficulty > 0.01);
+        // With no endings the difficulty is the middle one.
+        Assert.Equal("menu.difficulty.moderate", new ModuleStatistics("m", 1, 0, new Dictionary<string, int>()).DifficultyToWord());
     }
 
     [Fact]
