@@ -6,7 +6,7 @@ public static class ActionExtension
         /// Calls the delegate only if it has subscribers. Returns whether it ran, so callers can
         /// skip their own null checks.
         /// </summary>
-        public static bool SaveInvoke(this Action a)
+        public static bool SafeInvoke(this Action a)
         {
             if(a != null)
             {
@@ -15,7 +15,7 @@ public static class ActionExtension
             }
             return false;
         }
-        public static bool SaveInvoke<T>(this Action<T> a, T arg)
+        public static bool SafeInvoke<T>(this Action<T> a, T arg)
         {
             if (a != null)
             {

@@ -28,7 +28,7 @@ public class DeveloperMode : MonoBehaviour
         if (CheatSequence != null && Typed.EndsWith(CheatSequence))
         {
             Typed = "";
-            OnActivated.SaveInvoke();
+            OnActivated.SafeInvoke();
         }
     }
 }

@@ -22,10 +22,10 @@ public class Trigger : MonoBehaviour
 
     private void OnTriggerEnter(Collider other)
     {
-        onTriggerEnter.SaveInvoke();
+        onTriggerEnter.SafeInvoke();
     }
     private void OnTriggerExit(Collider other)
     {
-        onTriggerExit.SaveInvoke();
+        onTriggerExit.SafeInvoke();
     }
 }

@@ -199,7 +199,7 @@ public class RulesTests
         Assert.Equal("x", "x".SetColor(null));
         Assert.Equal("Łódź", "łódź".FirstToUpper());
         Assert.Equal("a%20b%2Cc", "a b,c".EscapeString());
-        Assert.False(((Action)null).SaveInvoke());
+        Assert.False(((Action)null).SafeInvoke());
         Assert.Equal(Config.Colors.Normal, Config.GetPositiveNegativeNeutralColors(0));
         Assert.Equal(Config.Colors.NegativeEffect, Config.GetPositiveNegativeNeutralColors(-1));
         var scroll = new GameObject("Scroll").AddComponent<UnityEngine.UI.ScrollRect>();
