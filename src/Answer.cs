@@ -100,11 +100,11 @@ public class Answer : BaseElement
 
         var paramChanges = new HashSet<ParamChange>();
         EndGameChange endGameChange = null;
-        foreach (RequirementWithEl crword in ReqsWithChanges)
+        foreach (RequirementWithEl cr in ReqsWithChanges)
         {
-            if (crword.IsApplicableReqAndEl(sp) && crword.BaseElement is ParamChange)
+            if (cr.IsApplicableReqAndEl(sp) && cr.BaseElement is ParamChange)
             {
-                var pc = (ParamChange)crword.BaseElement;
+                var pc = (ParamChange)cr.BaseElement;
                 if (pc.ChangesValue() && pc.Param.IsVisible)
                 {
                     // A permanent param change is hinted only until it has been applied once.
@@ -115,16 +115,15 @@ public class Answer : BaseElement
                 }
 
             }
-            if (crword.IsApplicableReqAndEl(sp) && crword.BaseElement is EndGameChange)
+            if (cr.IsApplicableReqAndEl(sp) && cr.BaseElement is EndGameChange)
             {
-                endGameChange = (EndGameChange)crword.BaseElement;
+                endGameChange = (EndGameChange)cr.BaseElement;
             }
         }
 
         // Aggregate would throw on an empty sequence, so the count check picks the localized
         // fallback instead.
         var effects = " <color=grey>[" + (paramChanges.Count > 0 ? paramChanges.Select(t => t.Param.Text + " " + (t.IsNumericAndPositive() ? "+" : "") + t.TextValue()).Aggregate((i, j) => i + ", " + j) : Game.Me.T9Gui.T("ending.consequences")) + "]</color>";
-        var status = "";
         if (endGameChange != null)
         {
             var already = false;
@@ -136,8 +135,8 @@ public class Answer : BaseElement
             // otherwise nothing.
             effects = already ? " [<color=grey>" + Game.Me.T9Gui.T("ending") + "</color>]" : "";
         }
-        // Hints show only for answers already clicked with hints enabled; status is always empty.
-        textToReturn += alreadyClicked && Saver.AreHintsEnabled() ? effects : status;
+        // Hints show only for answers already clicked with hints enabled.
+        textToReturn += alreadyClicked && Saver.AreHintsEnabled() ? effects : "";
         return textToReturn;
 
     }

@@ -176,10 +176,10 @@ public class Game : MonoBehaviour
 
     internal void TogglePosition()
     {
-        // Holds the new horizontal flag (the saved one flipped). True selects landscape.
-        bool isVertical = !Saver.IsHorizontal();
-        Saver.SaveSetHorizonal(isVertical);
-        Screen.orientation = isVertical ? ScreenOrientation.LandscapeLeft : ScreenOrientation.Portrait;
+        // The saved flag flipped. True selects landscape.
+        bool isHorizontal = !Saver.IsHorizontal();
+        Saver.SaveSetHorizonal(isHorizontal);
+        Screen.orientation = isHorizontal ? ScreenOrientation.LandscapeLeft : ScreenOrientation.Portrait;
     }
 
     public static void GetDate(Action<DateTime?> afterGotIt)

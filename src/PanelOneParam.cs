@@ -12,9 +12,9 @@ public class PanelOneParam : MonoBehaviour
 
     internal void Prepare(ParameterProgress paramProgress)
     {
-        var T9 = Game.Me.T9Gui;
+        var t9 = Game.Me.T9Gui;
         var param = paramProgress.Param;
-        var text = param.Text + ", " + T9.T("youHave") + " " + paramProgress.StringValueGeritive +
+        var text = param.Text + ", " + t9.T("youHave") + " " + paramProgress.StringValueGeritive +
                    param.ShowAdditionalText() + ". " + param.Desc;
 
         Text.GetComponent<Text>().text = text;
@@ -28,15 +28,15 @@ public class PanelOneParam : MonoBehaviour
         informationsButton.onClick.RemoveAllListeners();
         informationsButton.onClick.AddListener(() => {
             var popup = Game.Me.CreatePopup();
-            var text1 = new System.Collections.Generic.List<Element>();
+            var elements = new System.Collections.Generic.List<Element>();
             // The placeholders are filled by plain string replacement, so a translation missing
             // one of them just leaves that value out.
-            text1.Add(new Element.Text(Game.Me.T9Gui.T("parameter.permanent.info") + "\n\n" +
+            elements.Add(new Element.Text(Game.Me.T9Gui.T("parameter.permanent.info") + "\n\n" +
                                        Game.Me.T9Gui.T("button.permanent.biggerValue").Replace("{geritive}", param.Geritive)
                                            .Replace("{startValue}", param.StartValue.ToString())
                                            .Replace("{actualValue}", paramProgress.StringValue)
                                            .Replace("{maxValue}", param.MaxValue.ToString())));
-            popup.Init(text1, new Popup.Attributes() {DefaultButton = Element.Button.Toggle});
+            popup.Init(elements, new Popup.Attributes() {DefaultButton = Element.Button.Toggle});
         });
     }
 

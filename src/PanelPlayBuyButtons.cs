@@ -58,9 +58,9 @@ public class PanelPlayBuyButtons : WindowElement
         Story story = null;
         // The game translations have to be in place before the preset and encounters are loaded.
         Game.Me.T9Game = new T9(module.Path + "/translations", Game.Me.Language);
-        var isEqualId = doc.GetElementsByTagName("preset")[0].Attributes["id"].Value;
-        if (module.Id != isEqualId) {
-            throw new System.Exception("Module id (" + module.Id + ") in modules.xml and module id (" + isEqualId + ") in model.xml don't match.");
+        var presetId = doc.GetElementsByTagName("preset")[0].Attributes["id"].Value;
+        if (module.Id != presetId) {
+            throw new System.Exception("Module id (" + module.Id + ") in modules.xml and module id (" + presetId + ") in model.xml don't match.");
         }
         var preset = XmlLoader.LoadPreset(doc.GetElementsByTagName("preset")[0]);
 
@@ -71,7 +71,7 @@ public class PanelPlayBuyButtons : WindowElement
         // The first child of <encounters> is where the story starts.
         var firstEncounter = encounters[doc.GetElementsByTagName("encounters")[0].ChildNodes[0].Attributes["id"].Value];
 
-        story = new Story(isEqualId, preset, encounters, firstEncounter, module);
+        story = new Story(presetId, preset, encounters, firstEncounter, module);
 
         Game.Me.ActualAnalytics.LogScreen(story.GetIdForAnalytics());
 

@@ -41,20 +41,20 @@ public class Param
         Sprite sprite,
         bool zeroIsDeath,
         string desc,
-        string zmniejsza,
+        string geritive,
         string deathText,
         bool isPermanent,
         Dictionary<int, KeyValuePair<string, string>> valueNames
     )
     {
-        IT9 T9Gui = Game.Me.T9Game;
+        IT9 t9 = Game.Me.T9Game;
         Sprite = sprite;
         Id = id;
-        Text = T9Gui.T(text);
+        Text = t9.T(text);
         StartValue = startValue;
         ZeroIsDeath = zeroIsDeath;
-        Desc = T9Gui.T(desc);
-        Geritive = T9Gui.T(zmniejsza);
+        Desc = t9.T(desc);
+        Geritive = t9.T(geritive);
         DeathText = deathText;
         IsPermanent = isPermanent;
         ValueNames = valueNames;

@@ -48,15 +48,15 @@ public class ParamRequirement : RequirementWithEl
 
     public override bool IsApplicableOnlyReq(StoryProgress storyProgress)
     {
-        bool applAble = false;
+        bool applicable = false;
         // A param missing from progress leaves the requirement unmet.
         foreach (ParameterProgress el in storyProgress.Parameters.Values)
         {
             if (el.Param.Id == Param.Id && Sign.IsApplicable(el.Value, Value))
             {
-                applAble = true;
+                applicable = true;
             }
         }
-        return applAble;
+        return applicable;
     }
 }

@@ -24,7 +24,7 @@ public class T9 : IT9 {
         int defaultLanguageNum = 0;
         bool langIdIsDefined = false;
         int langsNumber = 0;
-        int langToLike = 0;
+        int langToLoadNum = 0;
         int i = 0;
         // Each languageId's position fixes the child index that language must hold in every
         // sentence.
@@ -33,7 +33,7 @@ public class T9 : IT9 {
             var language = Language.FromString(languageId);
             if (language == langToLoad) {
                 langIdIsDefined = true;
-                langToLike = i;
+                langToLoadNum = i;
             }
             // If several are marked, the last marked one is the fallback.
             if (langNode.Check("default")) {
@@ -50,7 +50,7 @@ public class T9 : IT9 {
         // position.
         if (!langIdIsDefined) {
             langToLoad = defaultLanguage;
-            langToLike = defaultLanguageNum;
+            langToLoadNum = defaultLanguageNum;
         }
 
         var xmlNodes = xmlDoc.GetElementsByTagName("sentence");
@@ -72,9 +72,9 @@ public class T9 : IT9 {
             foreach (XmlNode subNode in node.ChildNodes) {
                 // Only the child at the chosen position is read; the other translations are never
                 // parsed.
-                if (i2 == langToLike) {
+                if (i2 == langToLoadNum) {
                     if (langToLoad != Language.FromString(((XmlAttribute)subNode.Attributes["id"]).Value)) {
-                        throw new Exception($"All languages must be in the exact order. Lang {langToLoad.Id} has to be number {langToLike + 1} in each sentence ({id}) as defined in languages.");
+                        throw new Exception($"All languages must be in the exact order. Lang {langToLoad.Id} has to be number {langToLoadNum + 1} in each sentence ({id}) as defined in languages.");
                     }
                     var text = ((XmlAttribute)subNode.Attributes["text"]).Value; //<id text="..."
                     this.Dictionary.Add(id, text);

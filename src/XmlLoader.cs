@@ -88,14 +88,14 @@ public class XmlLoader
                 }
 
                 string desc = paramXml.Attributes["desc"].Value;
-                string valueImage = null;
+                string geritive = null;
                 Sprite img2 = Resources.Load<Sprite>(paramXml.Attributes["img"].Value);
                 if (!paramXml.Check("zmniejsza"))
                 {
                     throw new XmlLoaderException("Parameter with must have zmniejsza " + id);
                 }
 
-                valueImage = paramXml.Attributes["zmniejsza"].Value;
+                geritive = paramXml.Attributes["zmniejsza"].Value;
 
                 // Maps a numeric value to its (name, masz) pair. A repeated value makes
                 // Dictionary.Add throw ArgumentException, not an XmlLoaderException.
@@ -125,7 +125,7 @@ public class XmlLoader
                     textValues.Add(value, new KeyValuePair<string, string>(name,  maszing));
                 }
 
-                p = new Param(id, specialText, startValue, img2, zeroIsDeath, desc, valueImage, deathText, isPermanent, textValues);
+                p = new Param(id, specialText, startValue, img2, zeroIsDeath, desc, geritive, deathText, isPermanent, textValues);
 
             }
             // A repeated parameter id makes Dictionary.Add throw ArgumentException.
