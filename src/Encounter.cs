@@ -53,14 +53,8 @@ public class Encounter
             WasSeen = true;
         }
 
-        List<RequirementWithEl> werqsToSave = new List<RequirementWithEl>();
-
         foreach (var recuirement in Requirements)
         {
-            if (recuirement.BaseElement is Answer)
-            {
-                werqsToSave.Add(recuirement);
-            }
             if (recuirement.BaseElement is AdditionalText
                 && recuirement.IsApplicableReqAndEl(StoryProgress))
             {

@@ -26,7 +26,7 @@ public class FullWidth : MonoBehaviour
             Vector2 bounds = GetComponent<Image>().sprite.bounds.size;
             // ratio is height over width. For example, a 200x100 sprite in a 400-wide rect gets
             // preferredHeight 200.
-            float ratio = (float)bounds.y / (float)bounds.x;
+            float ratio = bounds.y / bounds.x;
 
             if (Wh == WidthHeight.Width)
             {

@@ -75,7 +75,7 @@ public class PanelAnswer : MonoBehaviour {
 
         // The next encounter is computed before AddAnswer changes the progress, so it reflects the
         // state at click time.
-        var nextEncounter = ((Ra.BaseElement as Answer).GetEncounter(StoryProgress));
+        var nextEncounter = answer.GetEncounter(StoryProgress);
         var oldEncounter = StoryProgress.GetActualEncounter();
 
         PlaySingleSound.SpawnSound(answer.Sound != null? answer.Sound : StoryProgress.Story.Preset.DefaultSelect, 0.3f);

@@ -25,7 +25,7 @@ public class PlaySingleSound : MonoBehaviour {
             SoundStart = Time.realtimeSinceStartup;
         }
 
-        if (base.GetComponent<AudioSource>() != null && Time.realtimeSinceStartup - SoundStart > base.GetComponent<AudioSource>().clip.length)
+        if (GetComponent<AudioSource>() != null && Time.realtimeSinceStartup - SoundStart > GetComponent<AudioSource>().clip.length)
         {
             MySound.ActuallyPlaying--;
 

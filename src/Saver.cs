@@ -137,7 +137,7 @@ public class Saver {
 		public HashSet<string> UsedAnswerIds = new HashSet<string>();
 		public HashSet<string> SeenAnswerIds = new HashSet<string>();
 
-        private Story(int fc,Dictionary<string,int> ei, HashSet<string> usedAnswersIds,int allEndings, HashSet<string> seenAnswerIds) : base() {
+        private Story(int fc,Dictionary<string,int> ei, HashSet<string> usedAnswersIds,int allEndings, HashSet<string> seenAnswerIds) {
 			this.FinishedCount = fc;
 			this.EndingsIds = ei;
 			this.UsedAnswerIds = usedAnswersIds;

@@ -74,8 +74,8 @@ public class StoryProgress {
                 // has been recorded.
                 throw new System.Exception("Changes to add in answers must have change elements.");
             }
-            var @do = AddChange(rac.BaseElement as Change);
-            returnValue.Add(rac, @do);
+            var applied = AddChange(rac.BaseElement as Change);
+            returnValue.Add(rac, applied);
         }
         return returnValue;
     }
@@ -267,17 +267,12 @@ public class StoryProgress {
 		Saver.GameProgress.GetInstance().StoryFinished();
 		var egc = GetEndGameChange();
 		Saver.StorySavedAttributes.Save(Story, Parameters);
-		var scriptId = Story.GetIdForAnalytics();
 		var ending = Ending.Lost;
 		if(egc != null) {
 			var ss = Saver.Story.GetInstance(Story.Id);
-			// Counts include this run's ending, so a count of 1 means New (1) and more than 1
-			// means TheSame (0). With no ending the result stays Lost.
-			ending = (Ending)((ss.EndingsIds.ContainsKey(egc.Id) ? ss.EndingsIds[egc.Id] : 0) > 1 ? 0 : 1);
-            if (ending == Ending.New)
-            {
-                var id = egc.Id;
-            }
+			// Counts include this run's ending, so a count of 1 means New and more than 1
+			// means TheSame. With no ending the result stays Lost.
+			ending = (ss.EndingsIds.ContainsKey(egc.Id) ? ss.EndingsIds[egc.Id] : 0) > 1 ? Ending.TheSame : Ending.New;
 		} 
 		Game.Me.ActualAnalytics.AdventureFinished(Story.Module, ending, egc);
 		Saver.RemoveStoryProgress(Story.Id);
